@@ -1,0 +1,7 @@
+namespace MelvaNo.Models
+{
+    public class CofinsNT
+    {
+        public string CST { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelvaNo.Models
+{
+    public class IPIDevol
+    {
+        public string vIPIDevol { get; set; }
+    }
+}

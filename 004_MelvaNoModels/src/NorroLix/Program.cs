@@ -1,0 +1,16 @@
+using System;
+using MelvaNo.Models;
+
+namespace NorroLix
+{
+    static class Program
+    {
+        /// <summary>
+        /// Ponto de entrada principal para o aplicativo.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+        }
+    }
+}
