@@ -26,7 +26,7 @@ namespace EvteNix
             get
             {
                 var i = this.ApplicationIdentifier;
-                return i > 9 ? "" + this.ApplicationIdentifier : "" + this.ApplicationIdentifier;
+                return i > 9 ? "" + this.ApplicationIdentifier : "0" + this.ApplicationIdentifier;
             }
         }
 

@@ -149,7 +149,7 @@ namespace EvteNix
             if (i == null)
                 return "";
 
-            string s = "&#241;";
+            string s = "^FNC1";
             int n = i.Count;
             for (int t = 0; t < n; t++)
             {
@@ -161,7 +161,7 @@ namespace EvteNix
                 
                 if ( ai?.MustUseFnc1 == true && t < n - 1)
                 {
-                    s = s + "&#241;";
+                    s = s + "^FNC1";
                 }
             }
             return s;
@@ -208,7 +208,7 @@ namespace EvteNix
         private static List<AiWithValue> ConvertFromParenths(string i)
         {
             List<AiWithValue> result = new List<AiWithValue>();
-            MatchCollection mc = Regex.Matches(i, "(\\()([^ ]*)(\\)([^\\(^\\)]*))");
+            MatchCollection mc = Regex.Matches(i, "(\\()(?<ai>[0-9]*)(\\)(?<input>[^\\(^\\)]*))");
             int nonMatchedCharCount = 0;
 
             foreach (Match m in mc)
@@ -337,13 +337,13 @@ namespace EvteNix
             string separator = "";
             switch (format)
             {
-                case Gs1AiTextFormat.Expanded:
+                case Gs1AiTextFormat.FormatText:
                     separator = "";
                     break;
-                case Gs1AiTextFormat.Partially_expanded:
+                case Gs1AiTextFormat.FormatText2:
                     separator = " ";
                     break;
-                case Gs1AiTextFormat.Not_interpreted:
+                case Gs1AiTextFormat.FormatText3:
                     return "Text: Not used";
             }
 
@@ -355,15 +355,15 @@ namespace EvteNix
                 if (!string.IsNullOrEmpty(s) && !lineBreakAfterEachAi)
                     s += separator;
 
-                if (format == Gs1AiTextFormat.Rapid)
+                if (format == Gs1AiTextFormat.FormatText4)
                 {
                     s += new string('?', c.Ai.Length + c.Value.Length);
                 }
-                else if (format == Gs1AiTextFormat.Partially_expanded && c.Ai == "30")
+                else if (format == Gs1AiTextFormat.FormatText2 && c.Ai == "30")
                 {
                     s += "? (30) ?";
                 }
-                else if (format == Gs1AiTextFormat.Partially_expanded && c.Ai == "37")
+                else if (format == Gs1AiTextFormat.FormatText2 && c.Ai == "37")
                 {
                     s += "? (37) ?";
                 }

@@ -23,48 +23,48 @@ namespace CRUFLEvteNix.Code128
 
         public string Code128Auto(string strBarcode)
         {
-            return f.Encode(strBarcode, Code128Subset.SUBSET_AUTO);
+            return f.Encode(strBarcode, Code128Subset.Auto);
         }
 
         public string Code128A(string strBarcode)
         {
-            return f.Encode(strBarcode, Code128Subset.SUBSET_A);
+            return f.Encode(strBarcode, Code128Subset.A);
         }
 
         public string Code128B(string strBarcode)
         {
-            return f.Encode(strBarcode, Code128Subset.SUBSET_B);
+            return f.Encode(strBarcode, Code128Subset.B);
         }
 
         public string Code128C(string strBarcode)
         {
-            return f.Encode(strBarcode, Code128Subset.SUBSET_C);
+            return f.Encode(strBarcode, Code128Subset.C);
         }
 
         public string GS1128(string strBarcode)
         {
             string strInput = Gs1128.GetAsCode128InputString(strBarcode);
-            return f.Encode(strInput, Code128Subset.SUBSET_AUTO);
+            return f.Encode(strInput, Code128Subset.Auto);
         }
 
         public string GS1128FormatText(string strBarcode)
         {
-            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.TEXTFORMAT_PARENTHESES, false);
+            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.FormatText, false);
         }
 
         public string GS1128FormatText2(string strBarcode)
         {
-            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.TEXTFORMAT_BRACKETS, false);
+            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.FormatText2, false);
         }
 
         public string GS1128FormatText3(string strBarcode)
         {
-            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.TEXTFORMAT_PIPES, false);
+            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.FormatText3, false);
         }
 
         public string GS1128FormatText4(string strBarcode)
         {
-            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.TEXTFORMAT_NONE, false);
+            return Gs1128.EncodeText(strBarcode, Gs1AiTextFormat.FormatText4, false);
         }
 
         public string GS1128FormatTextCustom(string strBarcode, string stringFormat)

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# The start: ./run.sh <ProgId> [Property=Value ...] <Method> [argument ...]
+# Creates the class as the ERP does through COM, sets the properties, calls the method and prints what it returns.
+# It runs in the folder run/ (the working folder where the code's fixed C:\... paths land).
+set -euo pipefail
+top="$(cd "$(dirname "$0")" && pwd)"
+exe="$top/004_MelvaNoModels/src/NorroLix/bin/Debug/net48/NorroLix.exe"
+[ -f "$exe" ] || dotnet build "$top/004_MelvaNoModels/src/NorroLix/NorroLix.csproj" -v q -nologo >&2
+mkdir -p "$top/run" && cd "$top/run"
+if [ -z "${DISPLAY:-}" ]; then exec xvfb-run -a mono "$exe" "$@"; fi
+exec mono "$exe" "$@"
