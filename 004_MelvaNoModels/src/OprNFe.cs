@@ -48,6 +48,8 @@ namespace MelvaNo.Models
         public string CpfCnpj { get; set; }
 
         public string chNFe { get; set; }
+
+        public string Chave { get; set; }
     }
 
     public class OprConsultarResp

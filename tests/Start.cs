@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace Tests
+{
+    // Runs the start (NorroLix.exe) under Mono as a user does: ProgId, Property=Value ..., Method, arguments.
+    public static class Start
+    {
+        public static (int Codigo, string Saida, string Erro) Run(string pasta, params string[] args)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorroLix.exe");
+            var psi = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(a => "'" + a.Replace("'", "'\\''") + "'")))
+            {
+                WorkingDirectory = pasta ?? Path.GetTempPath(),
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            using (var p = Process.Start(psi))
+            {
+                var erro = p.StandardError.ReadToEndAsync();
+                var saida = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return (p.ExitCode, saida.TrimEnd('\n'), erro.Result.TrimEnd('\n'));
+            }
+        }
+    }
+}
