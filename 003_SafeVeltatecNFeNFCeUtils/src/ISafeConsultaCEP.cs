@@ -1,0 +1,10 @@
+namespace SafeVeltatecNFeNFCeUtils
+{
+    public interface ISafeConsultaCEP
+    {
+        string CEP { get; set; }
+        string Erro { get; set; }
+
+        string GetCEP();
+    }
+}
