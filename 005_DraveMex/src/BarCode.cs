@@ -6,6 +6,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using ZXing;
+using ZXing.Common;
 
 namespace DraveMex
 {
@@ -28,9 +30,17 @@ namespace DraveMex
         }
 
 
+        /// <summary>
+        /// Imagem do código de barras Code 128 do texto
+        /// </summary>
         public static System.Drawing.Image fGetBarCode(string pTexto)
         {
-            return null;
+            BarcodeWriter writer = new BarcodeWriter
+            {
+                Format = BarcodeFormat.CODE_128,
+                Options = new EncodingOptions { Height = 80, Margin = 10 }
+            };
+            return writer.Write(pTexto);
         }
     }
 }

@@ -397,7 +397,7 @@ namespace DraveMex
         /// Removes only this exact declaration spelling before parsing, then serializes the rebuilt
         /// tree.
         /// </summary>
-        public static string RemoveAllNamespaces(string xmlDocument)
+        public static string RemoveAllNamespaces(this string xmlDocument)
         {
             xmlDocument = xmlDocument.Replace(@"<?xml version=""1.0"" encoding=""utf-8""?>", "");
 
