@@ -8,6 +8,9 @@ namespace Tests
     // Runs the start (NorroLix.exe) under Mono as a user does: ProgId, Property=Value ..., Method, arguments.
     public static class Start
     {
+        /// <summary>The repository's root folder.</summary>
+        public static string Raiz => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+
         public static (int Codigo, string Saida, string Erro) Run(string pasta, params string[] args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorroLix.exe");
@@ -18,6 +21,7 @@ namespace Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            psi.EnvironmentVariables["LANG"] = "pt_BR.UTF-8";
             using (var p = Process.Start(psi))
             {
                 var erro = p.StandardError.ReadToEndAsync();

@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using Dapper;
-using VeltatecSAFE.Models;
 using System.Data.OleDb;
 using RestSharp;
 

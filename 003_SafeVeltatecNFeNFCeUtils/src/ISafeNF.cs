@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using Dapper;
 using System.IO.Compression;
 using System.Windows.Forms;
-using VeltatecSAFE.Models;
 
 namespace SafeVeltatecNFeNFCeUtils
 {

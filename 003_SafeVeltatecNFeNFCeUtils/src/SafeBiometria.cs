@@ -1,4 +1,3 @@
-using VeltatecSAFEModels;
 using DraveMex;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;

@@ -54,6 +54,8 @@ namespace SafeVeltatecNFeNFCeUtils
             loEmail.RemetenteName = this.RemetenteName;
             loEmail.RemetenteResposta = this.RemetenteResposta;
             loEmail.Destinatario = this.Destinatario;
+            loEmail.DestinatarioCC = this.DestinatarioCC;
+            loEmail.DestinatarioCCo = this.DestinatarioCCo;
             loEmail.Assunto = this.Assunto;
             loEmail.Mensagem = this.Mensagem;
             loEmail.Anexos = xAnexos;

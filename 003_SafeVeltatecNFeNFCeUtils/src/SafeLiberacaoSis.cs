@@ -1,4 +1,3 @@
-using VeltatecSAFEModels;
 using DraveMex;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -15,7 +14,7 @@ namespace SafeVeltatecNFeNFCeUtils
 {
 
     [ClassInterface(ClassInterfaceType.None)]
-    [ProgId("SafeVeltatecNFeNFCeUtils.SafeRestSharp")]
+    [ProgId("SafeVeltatecNFeNFCeUtils.SafeLiberacaoSis")]
     [ComVisible(true)]
     public class SafeLiberacaoSis : ISafeLiberacaoSis
     {

@@ -1,5 +1,4 @@
 using QuanoMex.Models;
-using VeltatecSAFEModels;
 using DraveMex;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using VeltatecSAFEModels;
 using DraveMex;
 using System;
 using System.Collections.Generic;

@@ -29,5 +29,8 @@ CREATE TABLE TbCad_EFD_NCM (
 
 CREATE TABLE ProdutosGuiaFarm (
     EAN nvarchar(14),
-    Descricao nvarchar(4000)
+    Descricao nvarchar(4000),
+    Laboratorio nvarchar(100),
+    CodAnvisa nvarchar(20),
+    PMC decimal(18,2)
 );
