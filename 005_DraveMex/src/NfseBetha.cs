@@ -1,7 +1,7 @@
 /*
  * Proxy do web service de NFS-e (ABRASF 2.02) para RecepcionarLoteRpsSincrono, com só os membros
  * chamados por WebServices.SendRequestApiacasMT. O endereço vem da appSetting
- * DraveMex.nfseBetha.NfseWSService do arquivo .config do programa.
+ * DraveMex.nfseBetha.NfseWSService do arquivo .config do programa; sem ela, o endereço do serviço.
  */
 using System.Configuration;
 using System.Web.Services;
@@ -19,8 +19,8 @@ namespace DraveMex.nfseBetha
 
         public NfseWSService()
         {
-            string url = ConfigurationManager.AppSettings["DraveMex.nfseBetha.NfseWSService"];
-            if (url != null) this.Url = url;
+            this.Url = ConfigurationManager.AppSettings["DraveMex.nfseBetha.NfseWSService"]
+                ?? "https://e-gov.betha.com.br/e-nota-contribuinte-ws/nfseWS";
         }
 
         [SoapDocumentMethod("", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
