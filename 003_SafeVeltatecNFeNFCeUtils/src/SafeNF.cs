@@ -1458,7 +1458,7 @@ namespace SafeVeltatecNFeNFCeUtils
                     }
 
                     // Medicamento
-                    if (ListNCMMed.IndexOf(UtilsString.Left(objDet.prod.NCM, 4)) > 0)
+                    if (ListNCMMed.IndexOf(UtilsString.Left(objDet.prod.NCM, 4)) != -1)
                     {
                         if (objDet.prod.rastro == null)
                         {
@@ -1791,7 +1791,7 @@ namespace SafeVeltatecNFeNFCeUtils
                             case "41":
                                 ICMS40 icms41 = new ICMS40();
 
-                                icms41.CST = "40";
+                                icms41.CST = "41";
                                 icms41.orig = orig;
                                 objDet.imposto.ICMS.ICMS40 = icms41;
 
@@ -1864,7 +1864,7 @@ namespace SafeVeltatecNFeNFCeUtils
 
                             case "60":
 
-                                if (ListCFOPCombustivel.IndexOf(objDet.prod.CFOP) > 0 || UtilsString.Left(objDet.prod.CFOP, 1) == "6")
+                                if (ListCFOPCombustivel.IndexOf(objDet.prod.CFOP) != -1 || UtilsString.Left(objDet.prod.CFOP, 1) == "6")
                                 {
                                     ICMSST icmsST = new ICMSST();
                                     icmsST.CST = "60";
@@ -2241,7 +2241,7 @@ namespace SafeVeltatecNFeNFCeUtils
                         objDet.prod.CFOP == "6552" ||
                         objDet.prod.CFOP  == "6922" ||
                         objDet.prod.CFOP == "6929" ||
-                        ListCFOPCombustivel.IndexOf(objDet.prod.CFOP) > 0)
+                        ListCFOPCombustivel.IndexOf(objDet.prod.CFOP) != -1)
                     {
                         CalculoDivergente = false;
                     }
@@ -2311,7 +2311,7 @@ namespace SafeVeltatecNFeNFCeUtils
                         }
                     }
 
-                    if (ListCFOPCombustivel.IndexOf(objDet.prod.CFOP) > 0 || csosn == "61")
+                    if (ListCFOPCombustivel.IndexOf(objDet.prod.CFOP) != -1 || csosn == "61")
                     {
                         string vcProdANP = drProdutos["cProdANP"].ToString();
                         Comb objComb = new Comb();
@@ -2828,7 +2828,7 @@ namespace SafeVeltatecNFeNFCeUtils
 
                 if (nome.Length == 0 || cpfcnpj.Length == 0)
                 {
-                    if (ListCFOPCombustivel.IndexOf(dr["CFOP"].ToString()) != 0)
+                    if (ListCFOPCombustivel.IndexOf(dr["CFOP"].ToString()) != -1)
                     {
 
                         if (!UtilsString.IsEmpty(NFe.infNFe.dest.CNPJ))

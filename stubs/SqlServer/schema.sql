@@ -34,3 +34,151 @@ CREATE TABLE ProdutosGuiaFarm (
     CodAnvisa nvarchar(20),
     PMC decimal(18,2)
 );
+
+-- SafeNF (GetJson, GetPDF, fConfigEmpresa): the company, the NF-e with its items, customer, payments and carrier
+ALTER TABLE Empresa ADD CGC nvarchar(18);
+ALTER TABLE Empresa ADD InscricaoEstadual nvarchar(20);
+ALTER TABLE Empresa ADD InscricaoMunicipal nvarchar(20);
+ALTER TABLE Empresa ADD CNAE nvarchar(7);
+ALTER TABLE Empresa ADD Razao nvarchar(100);
+ALTER TABLE Empresa ADD Fantasia nvarchar(100);
+ALTER TABLE Empresa ADD Endereco nvarchar(100);
+ALTER TABLE Empresa ADD Numero nvarchar(20);
+ALTER TABLE Empresa ADD Bairro nvarchar(60);
+ALTER TABLE Empresa ADD Cidade nvarchar(60);
+ALTER TABLE Empresa ADD UF nvarchar(2);
+ALTER TABLE Empresa ADD CEP nvarchar(9);
+ALTER TABLE Empresa ADD Fone nvarchar(20);
+ALTER TABLE Empresa ADD CertificadoSerialNumber nvarchar(40);
+ALTER TABLE Empresa ADD CertificadoSenha nvarchar(60);
+ALTER TABLE Empresa ADD CertificadoIsA3 bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD AmbienteNFe int;
+ALTER TABLE Empresa ADD NFEServico nvarchar(60);
+ALTER TABLE Empresa ADD NFeFuso nvarchar(6);
+ALTER TABLE Empresa ADD NFeMSGPadraoSimples bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD VerificarCSTCFOP bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD PercAproveitamentoICMSST decimal(18,2);
+ALTER TABLE Empresa ADD PercImpostosAprox decimal(18,2);
+ALTER TABLE Empresa ADD NFeFatura bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD ImpOrdAlfa bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD NFeInformarNumeroNoCodigo bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD NFeResponsavelTecnico bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD NFeEPEC bit NOT NULL DEFAULT 0;
+ALTER TABLE Empresa ADD NFeEPEC_DataEntrada datetime;
+ALTER TABLE Empresa ADD NFeEPEC_HoraEntrada nvarchar(8);
+ALTER TABLE Empresa ADD NFeEPEC_Motivo nvarchar(255);
+ALTER TABLE Empresa ADD SerieSaidaNFCe nvarchar(3);
+
+CREATE TABLE UFsIBGE (Codigo int PRIMARY KEY, Descricao nvarchar(2));
+CREATE TABLE Cidade (Codigo int PRIMARY KEY, Descricao nvarchar(60), Estado nvarchar(2));
+CREATE TABLE Contabilista (CNPJ nvarchar(18));
+CREATE TABLE MensagensNF (Codigo int PRIMARY KEY, Mensagem nvarchar(4000));
+
+CREATE TABLE NaturezaOper (
+    Codigo int PRIMARY KEY,
+    Descricao nvarchar(60),
+    devolucao bit NOT NULL DEFAULT 0,
+    Ajuste bit NOT NULL DEFAULT 0,
+    NaoMostrarImpostoAprox bit NOT NULL DEFAULT 0,
+    SituacaoCSTObrigatorio bit NOT NULL DEFAULT 0,
+    ObsPadrao nvarchar(4000)
+);
+
+CREATE TABLE Clientes (
+    Codigo int PRIMARY KEY,
+    [CPF ou CGC] nvarchar(18),
+    Descricao nvarchar(100),
+    Inscricao nvarchar(20),
+    InscricaoProdutor nvarchar(20),
+    SUFRAMA nvarchar(9),
+    NaoContribuinteICMS bit NOT NULL DEFAULT 0,
+    Fone nvarchar(20),
+    CEP nvarchar(9),
+    CidadeIBGE nvarchar(7),
+    Endereco nvarchar(100),
+    Numero nvarchar(20),
+    Perimetro nvarchar(100),
+    Bairro nvarchar(60),
+    Distrito nvarchar(60),
+    Cidade nvarchar(60),
+    Estado nvarchar(2)
+);
+
+CREATE TABLE Transportadora (
+    Codigo int PRIMARY KEY,
+    Descricao nvarchar(100),
+    CgcCpf nvarchar(18),
+    Inscricao nvarchar(20),
+    Endereco nvarchar(100),
+    Cidade nvarchar(60),
+    UF nvarchar(2)
+);
+
+CREATE TABLE NotasFiscaisPropria (
+    Cod int PRIMARY KEY,
+    Modelo nvarchar(2), Serie int, NumeroNF int,
+    Cliente int, EntradaSaida nvarchar(1), NaturezaOper int, NFeFinalidade nvarchar(1), RegimeTributario nvarchar(60),
+    Emissao datetime, Saida datetime, PedidoCompra nvarchar(60), MSG int, OBS nvarchar(4000), ObsNFFinal nvarchar(4000),
+    ICMSDesonerado money, DescontoP money, Seguro money, Frete money, OutrasDespesas money, TotalImpAprox money,
+    FreteConta int, Transportador int, Placa nvarchar(8), UF nvarchar(2),
+    Qtd decimal(18,0), Especie nvarchar(60), Marca nvarchar(60), Numero nvarchar(60), PesoLiquido decimal(18,3), PesoBruto decimal(18,3),
+    NFeNumero nvarchar(44), NFeXML ntext, NFeXMLDestinatario ntext
+);
+
+CREATE TABLE NotasFiscaisPropriaReferenciadas (Modelo nvarchar(2), Serie int, NumeroNF int, ChaveRef nvarchar(44));
+
+-- the payments of the NF-e (cTipo: the NF-e's tPag code)
+CREATE TABLE NotasFiscaisPropriaCobranca (CodNF int, cTipo nvarchar(2), Valor money, Data datetime, cAut nvarchar(20));
+
+CREATE TABLE NFItemsPropria (
+    Cod int PRIMARY KEY,
+    Modelo nvarchar(2), Serie int, NumeroNF int, ClienteItens int, nItem int,
+    Produto int, Numero nvarchar(60), Descricao nvarchar(120), Unidade nvarchar(6), CFOP nvarchar(5), STributaria nvarchar(3),
+    Qtd decimal(18,4), PrecoBruto decimal(18,10), ValorTotalLiquido money, [DescontoGeral$] money, FreteProd money, OutrasDespesasI money,
+    BaseICMS money, ICMS decimal(18,2), ICMSVlr money, Reducao decimal(18,2), FCP decimal(18,2), FCPVlr money,
+    MVA decimal(18,2), BaseMVA money, AliqMVA decimal(18,2), ICMSMVA money, ICMSDesonerado money, ICMSDesoneradoMotivo nvarchar(2),
+    CSTPIS nvarchar(2), BasePIS money, PIS decimal(18,2), PISVlr money,
+    CSTCOFINS nvarchar(2), BaseCOFINS money, COFINS decimal(18,2), COFINSVlr money,
+    CSTIPI nvarchar(2), BaseIPI money, IPI decimal(18,2), IPIVlr money,
+    CodLote int, PedidoCompra nvarchar(60), PedidoCompraItem int, ObsItem nvarchar(500), ImpAproxVlr money
+);
+
+CREATE TABLE Produtos (
+    Codigo int PRIMARY KEY,
+    Numero nvarchar(60), Numero1 nvarchar(60), EAN nvarchar(14), EANNF nvarchar(14), UnidadeNF nvarchar(6), FatorUnNF decimal(18,4),
+    DescricaoVenda nvarchar(120), DescricaoLivre bit NOT NULL DEFAULT 0,
+    NCM nvarchar(10), CEST nvarchar(9), cBenef nvarchar(10), CodAnvisa nvarchar(20), cProdANP nvarchar(9),
+    OrigemMercadoria int, SitTrib nvarchar(3), CodAliquota nvarchar(3), CSOSN nvarchar(3), CSOSN_OutrasUF nvarchar(3),
+    ReducaoICMSNF decimal(18,2), DebitoICMS decimal(18,2), CreditoICMS decimal(18,2), IVA decimal(18,2),
+    PIS decimal(18,2), COFINS decimal(18,2), IPISaidaEnquadramento nvarchar(3), InformarObsTotalPisCofinsNFe bit NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ProdutosNCM (
+    Codigo nvarchar(10) PRIMARY KEY,
+    CEST nvarchar(9), FederalAliqNac decimal(18,2), FederalAliqImp decimal(18,2), EstadualAliq decimal(18,2), MunicipalAliq decimal(18,2)
+);
+
+CREATE TABLE LotesProdutos (Codigo int, Produto int, Lote nvarchar(25), dtFabricacao datetime, Vencimento datetime);
+
+CREATE TABLE NFItemsImportacao (
+    Codigo int PRIMARY KEY,
+    nDI nvarchar(15), dDI datetime, xLocDesemb nvarchar(60), UFDesemb nvarchar(2), dDesemb datetime, tpViaTransp nvarchar(2),
+    vAFRMM money, tpIntermedio nvarchar(1), CNPJ nvarchar(14), UFTerceiro nvarchar(2), cExportador nvarchar(60),
+    vBC money, vDespAdu money, vII money, vIOF money
+);
+
+CREATE TABLE NFItemsImportacaoAdicoes (Codigo int, nAdicao nvarchar(3), nSeqAdic nvarchar(5), cFabricante nvarchar(60));
+
+-- ICMS rates between states: the row of the origin state, a column per state
+CREATE TABLE TabelaFCP (
+    UF nvarchar(2) PRIMARY KEY, FCP decimal(18,2),
+    AC decimal(18,2), AL decimal(18,2), AM decimal(18,2), AP decimal(18,2), BA decimal(18,2), CE decimal(18,2), DF decimal(18,2),
+    ES decimal(18,2), GO decimal(18,2), MA decimal(18,2), MG decimal(18,2), MS decimal(18,2), MT decimal(18,2), PA decimal(18,2),
+    PB decimal(18,2), PE decimal(18,2), PI decimal(18,2), PR decimal(18,2), RJ decimal(18,2), RN decimal(18,2), RO decimal(18,2),
+    RR decimal(18,2), RS decimal(18,2), SC decimal(18,2), SE decimal(18,2), SP decimal(18,2), [TO] decimal(18,2)
+);
+
+CREATE TABLE TbCad_ProdutosANP (Codigo nvarchar(9) PRIMARY KEY, pBio bit NOT NULL DEFAULT 0);
+
+CREATE PROCEDURE SpNFGetDest @Cod int AS SELECT C.Descricao, C.[CPF ou CGC] AS CPFCNPJ, C.Inscricao AS IE, C.InscricaoProdutor AS IEP, C.SUFRAMA, C.NaoContribuinteICMS, C.CEP, C.Endereco, C.Numero, C.Perimetro AS Complemento, C.Bairro, C.Distrito AS xDistrito, C.CidadeIBGE AS cCidade, C.Cidade, C.Estado AS UF, 1058 AS cPais, 'BRASIL' AS xPais, C.Fone FROM NotasFiscaisPropria N INNER JOIN Clientes C ON C.Codigo = N.Cliente WHERE N.Cod = @Cod;
+CREATE PROCEDURE SpNFGetCobranca @Cod int AS SELECT cTipo, Valor, Data, cAut FROM NotasFiscaisPropriaCobranca WHERE CodNF = @Cod ORDER BY Data;
