@@ -180,16 +180,8 @@ namespace MelvaNo.Models
         public string vCredICMSSN { get; set; }
     }
 
-    public class ICMSSN201
+    public class ICMSSN201 : ICMSSN202
     {
-        public string orig { get; set; }
-        public string CSOSN { get; set; }
-        public string modBCST { get; set; }
-        public string pMVAST { get; set; }
-        public string pRedBCST { get; set; }
-        public string vBCST { get; set; }
-        public string pICMSST { get; set; }
-        public string vICMSST { get; set; }
         public string pCredSN { get; set; }
         public string vCredICMSSN { get; set; }
     }

@@ -38,12 +38,8 @@ namespace MelvaNo.Models
         public string vPIS { get; set; }
     }
 
-    public class PisOutr
+    public class PisOutr : Pisaliq
     {
-        public string CST { get; set; }
-        public string vBC { get; set; }
-        public string pPIS { get; set; }
-        public string vPIS { get; set; }
     }
 
     public class Cofinsaliq
@@ -54,12 +50,8 @@ namespace MelvaNo.Models
         public string vCOFINS { get; set; }
     }
 
-    public class CofinsOutr
+    public class CofinsOutr : Cofinsaliq
     {
-        public string CST { get; set; }
-        public string vBC { get; set; }
-        public string pCOFINS { get; set; }
-        public string vCOFINS { get; set; }
     }
 
     public class Icmsufdest
