@@ -90,7 +90,7 @@ namespace SafeVeltatecNFeNFCeUtils
                 if (!UtilsString.IsEmpty("https://www1.nfe.fazenda.gov.br/NFeDistribuicaoDFe/NFeDistribuicaoDFe.asmx"))
                 {
                     X509Certificate2 certificado = CertificadoA3.FindCertificado(serialNumber);
-                    retornoXML = WebServices.SendRequest(doc, certificado, "https://www1.nfe.fazenda.gov.br/NFeDistribuicaoDFe/NFeDistribuicaoDFe.asmx", 30000, true, folderEmpresa);
+                    retornoXML = WebServices.SendRequest(doc, certificado, "https://www1.nfe.fazenda.gov.br/NFeDistribuicaoDFe/NFeDistribuicaoDFe.asmx", 30000, true, senha);
                 }
 
                 XmlDocument XmlRetorno = (XmlDocument)XML.GetXmlDocTagName(retornoXML, rootRetorno);
@@ -196,8 +196,8 @@ namespace SafeVeltatecNFeNFCeUtils
                             decimal NSU = UtilsFormater.ToDecimal(_node.Attributes["NSU"].Value);
                             _docZip = UtilsString.ToStringUnzipBase64(_node.InnerText);
                             XmlDocument XmlRetornoNFe = new XmlDocument();
-                            XmlRetorno.LoadXml(_docZip);
-                            string chaveNFe = XmlRetorno.GetElementsByTagName("chNFe").Item(0).InnerText;
+                            XmlRetornoNFe.LoadXml(_docZip);
+                            string chaveNFe = XmlRetornoNFe.GetElementsByTagName("chNFe").Item(0).InnerText;
 
                             MelvaNo.Models.OprDFeTratadaLog rDFe = new MelvaNo.Models.OprDFeTratadaLog();
                             rDFe.cCliente = 0;
@@ -208,27 +208,27 @@ namespace SafeVeltatecNFeNFCeUtils
                             rDFe.Serie = UtilsFormater.ToDecimal(fGetSerieChave(chaveNFe));
                             rDFe.Numero = UtilsFormater.ToDecimal(fGetNumeroChave(chaveNFe));
                             rDFe.NSU = NSU;
-                            rDFe.CNPJ = XmlRetorno.GetElementsByTagName("CNPJ").Item(0).InnerText;
-                            if (XmlRetorno.GetElementsByTagName("xNome").Item(0) != null)
+                            rDFe.CNPJ = XmlRetornoNFe.GetElementsByTagName("CNPJ").Item(0).InnerText;
+                            if (XmlRetornoNFe.GetElementsByTagName("xNome").Item(0) != null)
                             {
-                                rDFe.Nome = XmlRetorno.GetElementsByTagName("xNome").Item(0).InnerText;
+                                rDFe.Nome = XmlRetornoNFe.GetElementsByTagName("xNome").Item(0).InnerText;
                             }
-                            if (XmlRetorno.GetElementsByTagName("IE").Item(0) != null)
+                            if (XmlRetornoNFe.GetElementsByTagName("IE").Item(0) != null)
                             {
-                                rDFe.IE = XmlRetorno.GetElementsByTagName("IE").Item(0).InnerText;
+                                rDFe.IE = XmlRetornoNFe.GetElementsByTagName("IE").Item(0).InnerText;
                             }
-                            if (XmlRetorno.GetElementsByTagName("vNF").Item(0) != null)
+                            if (XmlRetornoNFe.GetElementsByTagName("vNF").Item(0) != null)
                             {
-                                rDFe.ValorNF = UtilsFormater.ToDecimal(XmlRetorno.GetElementsByTagName("vNF").Item(0).InnerText);
+                                rDFe.ValorNF = UtilsFormater.ToDecimal(XmlRetornoNFe.GetElementsByTagName("vNF").Item(0).InnerText);
                             }
                             rDFe.Chave = chaveNFe;
 
                             rDFe.Emissao = DateTime.Now;
-                            if (XmlRetorno.GetElementsByTagName("dhEmi").Item(0) != null)
+                            if (XmlRetornoNFe.GetElementsByTagName("dhEmi").Item(0) != null)
                             {
-                                if (Utils.IsDateTime(XmlRetorno.GetElementsByTagName("dhEmi").Item(0).InnerText))
+                                if (Utils.IsDateTime(XmlRetornoNFe.GetElementsByTagName("dhEmi").Item(0).InnerText))
                                 {
-                                    rDFe.Emissao = Convert.ToDateTime(XmlRetorno.GetElementsByTagName("dhEmi").Item(0).InnerText);
+                                    rDFe.Emissao = Convert.ToDateTime(XmlRetornoNFe.GetElementsByTagName("dhEmi").Item(0).InnerText);
                                 }
                             }
 
@@ -310,7 +310,7 @@ namespace SafeVeltatecNFeNFCeUtils
                 if (!UtilsString.IsEmpty("https://www1.nfe.fazenda.gov.br/NFeDistribuicaoDFe/NFeDistribuicaoDFe.asmx"))
                 {
                     X509Certificate2 certificado = CertificadoA3.FindCertificado(serialNumber);
-                    retornoXML = WebServices.SendRequest(doc, certificado, "https://www1.nfe.fazenda.gov.br/NFeDistribuicaoDFe/NFeDistribuicaoDFe.asmx", 30000, true, folderEmpresa);
+                    retornoXML = WebServices.SendRequest(doc, certificado, "https://www1.nfe.fazenda.gov.br/NFeDistribuicaoDFe/NFeDistribuicaoDFe.asmx", 30000, true, senha);
                 }
 
                 XmlDocument XmlRetorno = (XmlDocument)XML.GetXmlDocTagName(retornoXML, rootRetorno);
@@ -644,7 +644,7 @@ namespace SafeVeltatecNFeNFCeUtils
                     {
                         result.status = 1;
                         result.descricao = cStat + " " + xMotivo;
-                        result.xml = UtilsFormater.ToBase64String(protNFe);
+                        result.xml = UtilsFormater.ToBase64String(xmlEnvioAssinado);
                         result.protocolo = nProt;
                     }
                 }
@@ -801,7 +801,7 @@ namespace SafeVeltatecNFeNFCeUtils
                         {
                             result.status = 1;
                             result.descricao = cStat + " " + xMotivo;
-                            result.xml = UtilsFormater.ToBase64String(protNFe);
+                            result.xml = UtilsFormater.ToBase64String(xmlEnvioAssinado);
                             result.protocolo = nProt;
                         }
                     }
@@ -1181,7 +1181,7 @@ namespace SafeVeltatecNFeNFCeUtils
                         status = Utils.ToInt16(XmlRetorno.GetElementsByTagName("cStat").Item(0).InnerText);
                     }
 
-                    result.status = 1;
+                    result.status = status;
                     result.descricao = resultado;
                     result.protocolo = protNFe;
                     result.xml = UtilsFormater.ToBase64String(retornoXML);
