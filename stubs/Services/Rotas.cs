@@ -34,7 +34,8 @@ namespace Services
                 new Rota(Erp, "/erpapi/api/oprfinanceiroclientesboletos/", Boletos(pasta)),
                 new Rota("sngpc.anvisa.gov.br", "/webservice/sngpc.asmx", sngpc.Atender),
                 new Rota("e-gov.betha.com.br", "/e-nota-contribuinte-ws/nfseWS", nfse.Atender),
-            };
+                // Autoridade fiscal (NF-e, Ambiente Nacional, MDF-e): uma rota por endereço, em Sefaz.cs
+            }.Concat(new Sefaz(pasta).Rotas()).ToList();
         }
 
         /// <summary>O registro do número (só dígitos) como &lt;xml&gt;&lt;campo&gt;valor&lt;/campo&gt;...&lt;/xml&gt; dentro do retorno; 404 se não houver.</summary>
