@@ -7,6 +7,8 @@ top="$(cd "$(dirname "$0")" && pwd)"
 exe="$top/004_MelvaNoModels/src/NorroLix/bin/Debug/net48/NorroLix.exe"
 [ -f "$exe" ] || dotnet build "$top/004_MelvaNoModels/src/NorroLix/NorroLix.csproj" -v q -nologo >&2
 mkdir -p "$top/run" && cd "$top/run"
+# the files the product ships beside its part (SOAP templates, URL tables), under the literal names the code opens
+for d in NFe MDFe; do for f in "$top"/003_SafeVeltatecNFeNFCeUtils/$d/*; do cp "$f" "C:\\Alpha\\Dlls\\$d\\${f##*/}"; done; done
 export LANG=pt_BR.UTF-8   # the culture of the ERP's machines
 if [ -z "${DISPLAY:-}" ]; then exec xvfb-run -a mono "$exe" "$@"; fi
 exec mono "$exe" "$@"

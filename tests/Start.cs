@@ -11,6 +11,15 @@ namespace Tests
         /// <summary>The repository's root folder.</summary>
         public static string Raiz => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
 
+        /// <summary>Lays out in pasta the files 003 ships (SOAP templates, URL tables) under the literal names the code opens (C:\Alpha\Dlls\NFe\...).</summary>
+        public static string Dlls(string pasta)
+        {
+            foreach (var d in new[] { "NFe", "MDFe" })
+                foreach (var f in Directory.GetFiles(Path.Combine(Raiz, "003_SafeVeltatecNFeNFCeUtils", d)))
+                    File.Copy(f, Path.Combine(pasta, $@"C:\Alpha\Dlls\{d}\" + Path.GetFileName(f)), true);
+            return pasta;
+        }
+
         public static (int Codigo, string Saida, string Erro) Run(string pasta, params string[] args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorroLix.exe");
