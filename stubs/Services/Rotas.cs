@@ -21,6 +21,7 @@ namespace Services
         {
             var sngpc = new Sngpc(pasta);
             var nfse = new NfseBetha(pasta);
+            var sefaz = new Sefaz(pasta);
             return new List<Rota>
             {
                 new Rota(Fiscal, "/HubDev/api/cep/", Consulta(pasta, "cep.json", "CEP")),
@@ -34,8 +35,10 @@ namespace Services
                 new Rota(Erp, "/erpapi/api/oprfinanceiroclientesboletos/", Boletos(pasta)),
                 new Rota("sngpc.anvisa.gov.br", "/webservice/sngpc.asmx", sngpc.Atender),
                 new Rota("e-gov.betha.com.br", "/e-nota-contribuinte-ws/nfseWS", nfse.Atender),
+                // Busca das NF-e destinadas do fornecedor (pelo HostRest), que pede à autoridade fiscal
+                new Rota(Fiscal, "/BuscarDestinadas", sefaz.BuscarDestinadas),
                 // Autoridade fiscal (NF-e, Ambiente Nacional, MDF-e): uma rota por endereço, em Sefaz.cs
-            }.Concat(new Sefaz(pasta).Rotas()).ToList();
+            }.Concat(sefaz.Rotas()).ToList();
         }
 
         /// <summary>O registro do número (só dígitos) como &lt;xml&gt;&lt;campo&gt;valor&lt;/campo&gt;...&lt;/xml&gt; dentro do retorno; 404 se não houver.</summary>

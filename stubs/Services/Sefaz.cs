@@ -6,12 +6,14 @@
 // authorised protocol), carta de correção and manifestation events, inutiliza unused number ranges, hands
 // the recipient its NF-e by NSU (summary; the whole nfeProc once it took notice or confirmed), and answers
 // the not-closed MDF-e of data/mdfe.json until each is closed (encerramento). It checks no signature.
+// BuscarDestinadas stands in for the vendor's REST service (at HostRest) that asks it for a company's received NF-e.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Web.Script.Serialization;
 using System.Xml;
 
 namespace Services
@@ -215,6 +217,24 @@ namespace Services
                  + (docs.Count > 0 ? "<cStat>138</cStat><xMotivo>Documento localizado</xMotivo>" : "<cStat>137</cStat><xMotivo>Nenhum documento localizado</xMotivo>")
                  + $"<dhResp>{Agora}</dhResp><ultNSU>{ultNSU:000000000000000}</ultNSU><maxNSU>{suas.Select(n => n.NSU).DefaultIfEmpty().Max():000000000000000}</maxNSU>"
                  + (docs.Count > 0 ? $"<loteDistDFeInt>{lote}</loteDistDFeInt>" : "") + "</retDistDFeInt></nfeDistDFeInteresseResult></nfeDistDFeInteresseResponse>";
+        }
+
+        /// <summary>
+        /// O serviço REST do fornecedor (HostRest + "BuscarDestinadas"): pede à autoridade, em nome do CpfCnpj, as NF-e
+        /// destinadas depois de ultNSU e responde OprBuscarDestinadaResp (status 1 com o retDistDFeInt em Base64 quando há documento)
+        /// </summary>
+        public Resposta BuscarDestinadas(Pedido p)
+        {
+            var req = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(p.Corpo);
+            string cpfCnpj = Convert.ToString(req["CpfCnpj"]), ret;
+            var doc = new XmlDocument();
+            doc.LoadXml($"<distDFeInt xmlns=\"{NsNFe}\"><tpAmb>1</tpAmb>{Tag(cpfCnpj.Length == 11 ? "CPF" : "CNPJ", cpfCnpj)}<distNSU>{Tag("ultNSU", Convert.ToString(req["ultNSU"]))}</distNSU></distDFeInt>");
+            lock (this) ret = Distribuir(doc, "");
+            var resp = new XmlDocument();
+            resp.LoadXml(ret);
+            XmlElement dist = No(resp, "retDistDFeInt");
+            string cStat = Valor(dist, "cStat");
+            return Resposta.Json(new { status = cStat == "138" ? 1 : -1, descricao = cStat + " " + Valor(dist, "xMotivo"), xml = Convert.ToBase64String(Encoding.UTF8.GetBytes(dist.OuterXml)) });
         }
 
         #endregion

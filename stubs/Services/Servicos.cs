@@ -93,6 +93,9 @@ namespace Services
         readonly X509Certificate2 fCertificado;
         readonly List<Rota> fRotas;
 
+        /// <summary>Cada pedido que chega, antes de ser atendido (quem acompanha o stand-in, como os testes, vê o que o programa enviou).</summary>
+        public static event Action<Pedido> Recebido;
+
         /// <summary>Porta 0 escolhe uma porta livre; sem pasta de dados, usa a cópia de data/ ao lado do programa.</summary>
         public Servicos(int portaHttp, int portaSmtp, string pastaEmail, string pastaDados = null)
         {
@@ -166,6 +169,7 @@ namespace Services
 
             var pedido = new Pedido { Metodo = linha[0], Host = host ?? "127.0.0.1", Caminho = Uri.UnescapeDataString(caminho), Corpo = Encoding.UTF8.GetString(corpo) };
             Resposta resposta;
+            Recebido?.Invoke(pedido);
             try { resposta = Rotear(pedido); }
             catch (Exception ex) { resposta = new Resposta { Status = 500, Tipo = "text/plain; charset=utf-8", Corpo = ex.Message }; }
 
