@@ -175,8 +175,6 @@ namespace Tests
         public void MDFeNaoEncerradosEEncerramentoPeloInicio()
         {
             string pasta = Start.Dlls(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mdfe-" + Guid.NewGuid().ToString("N"))).FullName);
-            string proxy = Environment.GetEnvironmentVariable("http_proxy");
-            Environment.SetEnvironmentVariable("http_proxy", servicos.ProxyUri.ToString());
             try
             {
                 string[] mdfe = { "SafeVeltatecNFeNFCeUtils.SafeMDFeA3", "cpfCnpj=12345678909", "municipio=5103403", "ambienteMDFe=2", "serialNumber=" + Serial, "senha=1234" };
@@ -203,7 +201,6 @@ namespace Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("http_proxy", proxy);
                 Directory.Delete(pasta, true);
             }
         }

@@ -31,6 +31,9 @@ namespace Tests
                 RedirectStandardError = true,
             };
             psi.EnvironmentVariables["LANG"] = "pt_BR.UTF-8";
+            // the proxy the test set (ServicesFixture) reaches the child as Mono reads it: http_proxy
+            Uri proxy = System.Net.WebRequest.DefaultWebProxy?.GetProxy(new Uri("http://servico.example/"));
+            if (proxy != null && proxy.Host != "servico.example") psi.EnvironmentVariables["http_proxy"] = proxy.ToString();
             using (var p = Process.Start(psi))
             {
                 var erro = p.StandardError.ReadToEndAsync();
