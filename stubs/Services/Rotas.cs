@@ -15,12 +15,15 @@ namespace Services
     {
         const string Fiscal = "app.fiscal-services.example";
         const string Erp = "app.erp-service.example";
+        const string Local = "127.0.0.1";
 
         /// <summary>(host, prefixo do caminho) -> tratador; a primeira que casa atende.</summary>
         public static List<Rota> Criar(string pasta)
         {
             var sngpc = new Sngpc(pasta);
             var nfse = new NfseBetha(pasta);
+            var loja = new ECommerce(pasta);
+            var regras = new RegrasFiscais(pasta);
             return new List<Rota>
             {
                 new Rota(Fiscal, "/HubDev/api/cep/", Consulta(pasta, "cep.json", "CEP")),
@@ -34,6 +37,24 @@ namespace Services
                 new Rota(Erp, "/erpapi/api/oprfinanceiroclientesboletos/", Boletos(pasta)),
                 new Rota("sngpc.anvisa.gov.br", "/webservice/sngpc.asmx", sngpc.Atender),
                 new Rota("e-gov.betha.com.br", "/e-nota-contribuinte-ws/nfseWS", nfse.Atender),
+                // No HostRest (pelo caminho): o gateway de e-commerce e o serviço de regras fiscais. Um prefixo que
+                // case com o começo de outro vem depois dele ("/pedidoSeparacao" casa com "/pedidos").
+                new Rota(Local, "/produtoscadastra", loja.Operacao(ECommerce.Cadastrar)),
+                new Rota(Local, "/Produtos", loja.Operacao(ECommerce.Produtos)),
+                new Rota(Local, "/atprecos", loja.Operacao(ECommerce.Atualizar("Precos", "custo", "precoCusto", "preco", "precoVenda"))),
+                new Rota(Local, "/atestoque", loja.Operacao(ECommerce.Atualizar("Estoque", "estoque", "estoque"))),
+                new Rota(Local, "/pedidocancelado", loja.Operacao(ECommerce.Fase("PedidoCancelado", "cancelado", "data_cancelado"))),
+                new Rota(Local, "/pedidoPago", loja.Operacao(ECommerce.Fase("PedidoPago", "pago", "data_pagamento"))),
+                new Rota(Local, "/pedidoSeparacao", loja.Operacao(ECommerce.Fase("PedidoSeparacao", "em separação", "data_separacao"))),
+                new Rota(Local, "/pedidoNFe", loja.Operacao(ECommerce.Fase("PedidoNFe", "faturado", null))),
+                new Rota(Local, "/pedidoEntrega", loja.Operacao(ECommerce.Fase("PedidoEntrega", "enviado", "data_enviado"))),
+                new Rota(Local, "/pedidoConcluido", loja.Operacao(ECommerce.Fase(null, "concluído", "data_concluido"))),
+                new Rota(Local, "/pedidos", loja.Operacao(ECommerce.Pedidos)),
+                new Rota(Local, "/RegrasFiscais", regras.Servico(regras.Regras)),
+                new Rota(Local, "/HistoricoAcesso", regras.Servico(regras.Historico)),
+                new Rota(Local, "/Alterados", regras.Servico(regras.Alterados)),
+                new Rota(Local, "/DescrProdutos", regras.Servico(regras.Descricoes)),
+                new Rota(Local, "/RemoveDevolvidos", regras.Servico(regras.RemoverDevolvidos)),
             };
         }
 
