@@ -484,12 +484,11 @@ namespace SafeVeltatecNFeNFCeUtils
                     sSQL += " ) ";
 
                     // The date text "NULL" in any case becomes "1900-01-01", and a missing value
-                    // becomes an empty string. dataUltimoConsumo gets only the empty-string
-                    // replacement.
+                    // becomes an empty string.
                     fBDExecute(sSQL,
                         fParam("@Codigo", proxID),
                         fParam("@dataPrimeiroConsumo", (historicoAcessoRet.resumo.dataPrimeiroConsumo?.ToUpper() == "NULL" ? "1900-01-01" : historicoAcessoRet.resumo.dataPrimeiroConsumo) ?? ""),
-                        fParam("@dataUltimoConsumo", historicoAcessoRet.resumo.dataUltimoConsumo ?? ""),
+                        fParam("@dataUltimoConsumo", (historicoAcessoRet.resumo.dataUltimoConsumo?.ToUpper() == "NULL" ? "1900-01-01" : historicoAcessoRet.resumo.dataUltimoConsumo) ?? ""),
                         fParam("@produtosPendentes_DataInicio", (historicoAcessoRet.resumo.produtosPendentes_DataInicio?.ToUpper() == "NULL" ? "1900-01-01" : historicoAcessoRet.resumo.produtosPendentes_DataInicio) ?? ""),
                         fParam("@produtosPendentes_Devolvidos", historicoAcessoRet.resumo.produtosPendentes_Devolvidos),
                         fParam("@produtosPendentes_EAN", historicoAcessoRet.resumo.produtosPendentes_EAN),
@@ -719,8 +718,8 @@ namespace SafeVeltatecNFeNFCeUtils
 
         /// <summary>
         /// Asks RemoveDevolvidos to remove the id held in Produtos. It returns false when the reply
-        /// is empty, true when the reply's sucesso flag is false, and throws with the reply's
-        /// mensagem when the flag is true.
+        /// is empty, true when the reply's sucesso flag is true, and throws with the reply's
+        /// mensagem when the flag is false.
         /// </summary>
         public bool SearchRemoveDevolvidos()
         {
@@ -769,7 +768,7 @@ namespace SafeVeltatecNFeNFCeUtils
                 if (resp.Status == 1)
                 {
                     REMOVEDEVOLVIDOSRet removedevolvidosRet = JsonConvert.DeserializeObject<REMOVEDEVOLVIDOSRet>(resp.Json);
-                    if (removedevolvidosRet.sucesso == false)
+                    if (removedevolvidosRet.sucesso == true)
                     {
                         return true;
                     }

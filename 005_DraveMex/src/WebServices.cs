@@ -86,8 +86,11 @@ namespace DraveMex
                 sw.Write(body);
                 sw.Close();
 
-                var sr = new StreamReader(req.GetResponse().GetResponseStream());
-                return sr.ReadToEnd();
+                // Closing the response gives its connection back to the pool; left open, a later call
+                // to the same host waits for a free connection until it times out.
+                using (var resp = req.GetResponse())
+                using (var sr = new StreamReader(resp.GetResponseStream()))
+                    return sr.ReadToEnd();
             }
             catch (Exception ex)
             {
