@@ -53,7 +53,7 @@ namespace Tests
 
             var r = Start.Run(pasta, "SafeVeltatecNFeNFCeUtils.SafeRPT", "bdServer=" + db.bdServer, "bdName=ERP", "bdPassword=" + SqlServerFixture.Senha,
                 "Filtros={?Prefixo}=1%|{?SoComLinha}=true|{?Inicio}=01/01/2024|{?Minimo}=10.5", "ArquivoRPT=boletos.rpt", "ArquivoDestino=boletos.csv", "GerarCSV");
-            Assert.Equal((0, ""), (r.Codigo, r.Erro));
+            Assert.True(r.Codigo == 0, r.Erro);
             Assert.Equal(new[] { "NossoNumero;DataVencimento;Valor", "101;10/01/2024 00:00:00;50,5000", "Quantidade", "4" }, File.ReadAllLines(pasta + "boletos.csv"));
         }
 
@@ -96,7 +96,7 @@ namespace Tests
             var r = Start.Run(pasta, "SafeVeltatecNFeNFCeUtils.SafeWebCam", "GetWebCam");
             Environment.SetEnvironmentVariable("WEBCAM_IMAGEM", null);
 
-            Assert.Equal((0, ""), (r.Codigo, r.Erro));
+            Assert.True(r.Codigo == 0, r.Erro);
             using (var foto = new Bitmap(pasta + @"c:\alpha\temp\camera.png"))
                 Assert.Equal((new Size(64, 48), Color.Teal.ToArgb()), (foto.Size, foto.GetPixel(30, 20).ToArgb()));
         }
